@@ -49,9 +49,9 @@ namespace Free
         /// <returns>複製されたアクティビティを返します。</returns>
         public object Clone()
         {
-            // The copy is a new instance, so ProgramCode, Hint and the other base state are not
-            // carried over.
-            return new Free();
+            var free = new Free { Hint = this.Hint };
+            free.ProgramCode.AddRange(this.ProgramCode);
+            return free;
         }
 
         /// <summary>
