@@ -116,6 +116,8 @@ namespace KondoRobot.Rcb4
         {
             this.socat.Kill();
             this.port.Close();
+            File.Delete(this.PortName);
+            File.Delete(this.PortName + "b");
         }
 
         private static byte Sum(byte[] data)
@@ -157,7 +159,6 @@ namespace KondoRobot.Rcb4
         }
     }
 }
-
 
 namespace KondoRobot.Rcb4.Flow.Activity
 {
