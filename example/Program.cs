@@ -8,11 +8,12 @@ public static class Program
 {
     public static void Main(string[] args)
     {
-        Board board = args.Length == 0 ? new Board(10) : null;
+        const int frame = 10;
+        Board board = args.Length == 0 ? new Board(frame) : null;
         var port = new SerialPort(board == null ? args[0] : board.PortName, 115200, Parity.Even) { ReadTimeout = 1000 };
         port.Open();
         var settings = new Rcb4 { ComPort = port };
-        settings.Config.Frame = 10;
+        settings.Config.Frame = frame;
         var free = new Free.Free { MyCanvas = new Canvas { DataPack = settings }, Next = new ActivityBase() };
         Console.WriteLine(free.BaseName + ", " + free.Group + ": " + free.Description);
         if (free.ShowDialog() != DialogResult.OK)
