@@ -69,7 +69,7 @@ namespace Free
             if (this.ProgramCode.Count == 1)
             {
                 var line = new ByteList();
-                line.CommaText = (string)ProgramCode[0];
+                line.CommaText = ProgramCode[0];
 
                 // 1行のみの場合は所定の動作を実行する
                 Rcb4 settings = this.MyCanvas.DataPack as Rcb4;
